@@ -101,9 +101,13 @@ namespace UnityEngine
         {
             foreach (Component component in components)
             {
+                if (!(component is MonoBehaviour))
+                {
+                    continue;
+                }
                 MethodInfo method = component.GetType().GetMethod(methodName,
                     BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (component is MonoBehaviour && method != null)
+                if (method != null)
                 {
                     method.Invoke(component, BindingFlags.DoNotWrapExceptions, null, null, null);
                 }

@@ -24,7 +24,7 @@ public class AnimationInfo
 
     public bool IsComplete()
     {
-        return CurrentFrame == FrameCount;
+        return CurrentFrame >= FrameCount;
     }
 
     public void Reset()

@@ -451,6 +451,13 @@ public class RenderBG : MonoBehaviour
             currentPosition = startPosition;
         }
 
+        // Completing a direction resets the frame and may start the next animation, so the pose
+        // is played again for the frame that the next render captures.
+        if(currentAnimation < Animations.Length)
+        {
+            anim.Play(Animations[currentAnimation].Name, -1, Animations[currentAnimation].Progress());
+        }
+
         // The camera is placed after currentPosition may have been reset, so the next render
         // already shows the new direction.
         GetComponent<Camera>().transform.position = positions[currentPosition];
@@ -462,10 +469,9 @@ public class RenderBG : MonoBehaviour
         // OnPostRender runs after this camera renders, so ReadPixels grabs the frame just drawn
         // for the current direction and animation frame.
         if(currentAnimation >= Animations.Length){return;}
-        if(skipFrames > 0){skipFrames -= 1;}
+        // A skipped render returns before Step, so frame 0 is captured on the next render.
+        if(skipFrames > 0){skipFrames -= 1; return;}
         AnimationInfo a = Animations[currentAnimation];
-        // A skipped frame still calls Step below, so the pose shown at skipped frame 0 is never
-        // captured on its own.
         if(takeScreenshots && currentAnimation < Animations.Length && skipFrames == 0)
         {
             
@@ -493,8 +499,8 @@ public class RenderBG : MonoBehaviour
             frameCounter += 1;
         }
 
-        // The frame steps even when no capture happens; IsComplete needs CurrentFrame to hit
-        // FrameCount exactly.
+        // The frame steps after every render that was not skipped, captured or not; IsComplete
+        // needs CurrentFrame to reach FrameCount.
         a.Step();
     }
 }

@@ -155,10 +155,14 @@ namespace UnityEngine
     public class Animator : Component
     {
         public float speed = 1;
+        // The last state and time played; there is no model to pose with them.
+        public string stateName;
+        public float normalizedTime;
 
         public void Play(string stateName, int layer, float normalizedTime)
         {
-            // There is no model to pose: without a renderer the pose is never seen.
+            this.stateName = stateName;
+            this.normalizedTime = normalizedTime;
         }
     }
 

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -79,7 +81,8 @@ public class RenderBGTests : IDisposable
         GameObject camera = MakeCamera(AnimationBam.IWDWalk, false);
         Frame(camera);
         Vector3 first = camera.transform.position;
-        for (int i = 0; i < 30; i++)
+        // The first render after Start is skipped, so the 30 frames of direction 0 take 31.
+        for (int i = 0; i < 31; i++)
         {
             Frame(camera);
         }
@@ -97,6 +100,26 @@ public class RenderBGTests : IDisposable
             .ToArray();
         // Frames after the .bamd is written save nothing more.
         Assert.Equal(expected, Pngs());
+    }
+
+    [Fact]
+    public void EveryCaptureShowsThePoseOfItsAnimationAndFrame()
+    {
+        GameObject camera = MakeCamera(AnimationBam.AnkhegGeneric3, false);
+        Animator anim = camera.GetComponent<RenderBG>().target.GetComponent<Animator>();
+        HashSet<string> seen = new HashSet<string>();
+        while (!File.Exists(Path.Combine(outDir, "TG3.bamd")))
+        {
+            camera.SendMessage("Update");
+            // Both animations of the preset have 20 frames.
+            string pose = string.Format("anim_{0}_frame_{1:D5}.png", anim.stateName, (int)Math.Round(anim.normalizedTime * 20));
+            camera.SendMessage("OnPostRender");
+            foreach (string png in Pngs().Where(seen.Add))
+            {
+                Assert.Equal(pose, Regex.Replace(png, "_dir_[0-9]+", ""));
+            }
+        }
+        Assert.Equal(200, seen.Count);
     }
 
     [Fact]
@@ -150,6 +173,9 @@ public class AnimationInfoTests
         {
             info.Step();
         }
+        Assert.True(info.IsComplete());
+        // A Step past the last frame leaves the animation complete.
+        info.Step();
         Assert.True(info.IsComplete());
         info.Reset();
         Assert.Equal(0f, info.Progress());

@@ -108,7 +108,7 @@ public class RenderBGTests : IDisposable
         GameObject camera = MakeCamera(AnimationBam.AnkhegGeneric3, false);
         Animator anim = camera.GetComponent<RenderBG>().target.GetComponent<Animator>();
         HashSet<string> seen = new HashSet<string>();
-        while (!File.Exists(Path.Combine(outDir, "TG3.bamd")))
+        for (int i = 0; i < 1000 && !File.Exists(Path.Combine(outDir, "TG3.bamd")); i++)
         {
             camera.SendMessage("Update");
             // Both animations of the preset have 20 frames.

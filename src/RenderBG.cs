@@ -336,9 +336,9 @@ public class RenderBG : MonoBehaviour
             
             // The camera orbits on a radius 5 circle at height 5 and is turned toward the target
             // every Update.
-            float x = 5 * Mathf.Sin((slice * Mathf.PI / 180));
+            float x = 5 * Mathf.Sin(slice * Mathf.PI / 180);
             float y = 5f;
-            float z = 5 * Mathf.Cos((slice * Mathf.PI / 180));
+            float z = 5 * Mathf.Cos(slice * Mathf.PI / 180);
 
             positions[i] = new Vector3(x, y, z);
         }
